@@ -29,9 +29,8 @@ namespace Android.Webkit
 	public class WebView
 	{
 		public WebSettings Settings { get; } = new();
-		public WebChromeClient? ChromeClient { get; private set; }
 		public string? Url { get; internal set; }
-		public void SetWebChromeClient(WebChromeClient client) => ChromeClient = client;
+		public void SetWebChromeClient(WebChromeClient client) { }
 		public static void SetWebContentsDebuggingEnabled(bool enabled) { }
 	}
 }

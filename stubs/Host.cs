@@ -90,17 +90,13 @@ namespace TocTime.Stubs
 
 		public void LoadHtml(string? html, string? baseUrl) => throw new NotSupportedException();
 	}
-}
 
-namespace TocTime.Stubs
-{
 	/// <summary>
 	/// What Android does to start the app: a UI thread, the app from MauiProgram, its window, and a
 	/// native web view under the Sign page's WebView.
 	/// </summary>
 	public class StandInHost
 	{
-		public Window Window { get; }
 		public TabbedPage Tabs { get; }
 		public StandInWebViewHandler WebView { get; } = new();
 
@@ -109,8 +105,8 @@ namespace TocTime.Stubs
 			DispatcherProvider.SetCurrent(new StandInDispatcher());
 			var app = MauiProgram.CreateMauiApp();
 			var context = new MauiContext(app.Services);
-			Window = (Window)app.Services.GetRequiredService<IApplication>().CreateWindow(new ActivationState(context));
-			Tabs = (TabbedPage)Window.Page!;
+			var window = (Window)app.Services.GetRequiredService<IApplication>().CreateWindow(new ActivationState(context));
+			Tabs = (TabbedPage)window.Page!;
 			var browser = ((Grid)((ContentPage)Tabs.Children[0]).Content).Children.OfType<WebView>().Single();
 			WebView.SetMauiContext(context);
 			MainThread.BeginInvokeOnMainThread(() => browser.Handler = WebView);
