@@ -145,7 +145,7 @@ namespace TocTime
 									ProcessIndicator(true, "Recibiendo comunicación");
 								}
 								);
-								var json = Uri.UnescapeDataString(url.PathAndQuery[2..].ToString());
+								var json = Uri.UnescapeDataString(url.PathAndQuery[2..]);
 								_ = ProcessWebViewMessageAsync(json);
 								return;
 							}
@@ -316,8 +316,7 @@ namespace TocTime
 
 		public static Task<bool> CanAccessLocationAsync()
 		{
-			var permissionTask = CheckAndRequestLocationPermissionAsync();
-			return permissionTask;
+			return CheckAndRequestLocationPermissionAsync();
 		}
 	}
 }
